@@ -184,7 +184,7 @@ internal static class HoopGame
         _m = machine;
         _title = title;
         _onEnd = onEnd;
-        _score = _baskets = _shots = 0;
+        _score = _baskets = _shots = _lastBeep = 0;
         _st = St.Countdown;
         // The countdown is timed from here; Update resets _t0 at GO.
         _t0 = Time.time;
