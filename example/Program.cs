@@ -42,14 +42,9 @@ Hint("Front");
 Input.KeysDown.Add(KeyCode.E);
 Frames.Run(mod);
 Frames.For(mod, 3.2f);
-Console.WriteLine("Countdown sounds: " + string.Join(" ", AudioSource.Played.Select(p => p.Clip)));
+Console.WriteLine("Countdown sounds: " + string.Join(" ", AudioSource.Played.Select(p => p.Clip).Where(c => c is "hp_beep" or "hp_go")));
 Hud("Countdown over");
-for (var shown = false; HoopGame.Playing && !HoopGame.State().StartsWith("st=Over");)
-{
-    if (Math.Abs(HoopGame.Meter - 0.5f) < 0.03f && HoopGame.State().Contains("held=True")) Input.ButtonsDown.Add(0);
-    Frames.Run(mod);
-    if (!shown && Time.time > 20f) { shown = true; Hud("Mid-round"); Boards(); }
-}
+Shoot(60f);
 Hud("Time up");
 Boards();
 Console.WriteLine(HoopGame.State());
@@ -59,7 +54,8 @@ Frames.For(mod, 4.2f);
 StandAt(new Vector3(0, 0, -0.8f), new Vector3(0, 1f, 0.3f));
 Input.KeysDown.Add(KeyCode.E);
 Frames.Run(mod);
-Frames.For(mod, 5f);
+Frames.For(mod, 3.2f);
+Shoot(4f);
 Input.KeysDown.Add(KeyCode.X);
 Frames.Run(mod);
 Hud("Stopped with X");
@@ -69,6 +65,18 @@ Saves.Leave();
 Frames.Run(mod);
 Console.WriteLine("Left the save; round live: " + HoopGame.Playing);
 Console.WriteLine($"--- {MelonPreferences.FilePath} ---\n" + File.ReadAllText(MelonPreferences.FilePath));
+
+// Clicks whenever the HUD's meter is near the middle, until the round is over or time is spent.
+void Shoot(float seconds)
+{
+    var end = Time.time + seconds;
+    for (var shown = false; Time.time < end && !HoopGame.State().StartsWith("st=Over");)
+    {
+        if (Math.Abs(HoopGame.Meter - 0.5f) < 0.03f && HoopGame.State().Contains("held=True")) Input.ButtonsDown.Add(0);
+        Frames.Run(mod);
+        if (!shown && seconds > 20f && end - Time.time < 40f) { shown = true; Hud("Mid-round"); Boards(); }
+    }
+}
 
 void LookAt(Vector3 point) => PlayerSingleton<PlayerCamera>.Instance!.LookAt(point, 0f);
 
