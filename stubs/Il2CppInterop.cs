@@ -6,7 +6,6 @@ public sealed class Il2CppStructArray<T> where T : unmanaged
 {
     readonly T[] _items;
     public Il2CppStructArray(T[] items) { _items = items; }
-    public int Length => _items.Length;
     public T[] ToArray() => (T[])_items.Clone();
     public static implicit operator Il2CppStructArray<T>(T[] items) => new(items);
 }

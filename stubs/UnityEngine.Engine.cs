@@ -10,15 +10,13 @@ namespace UnityEngine
 {
     public sealed class Shader
     {
-        public string name { get; private init; } = "";
-        public static Shader Find(string name) => new() { name = name };
+        public static Shader Find(string name) => new();
     }
 
     public sealed class Material : Object
     {
         readonly Dictionary<string, Color> _colors = new() { ["_Color"] = Color.white };
-        public Material(Shader shader) { this.shader = shader; }
-        public Shader shader { get; }
+        public Material(Shader shader) { }
         public Color color { get => _colors["_Color"]; set => _colors["_Color"] = value; }
         public bool HasProperty(string name) => _colors.ContainsKey(name);
         public void SetColor(string name, Color value) => _colors[name] = value;
@@ -99,9 +97,9 @@ namespace UnityEngine
         public PhysicMaterialCombine bounceCombine { get; set; }
     }
 
-    public enum PhysicMaterialCombine { Average, Minimum, Multiply, Maximum }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    public enum PhysicMaterialCombine { Average }
+    public enum RigidbodyInterpolation { None, Interpolate }
+    public enum CollisionDetectionMode { Discrete, ContinuousDynamic }
 
     public sealed class Rigidbody : Component
     {
@@ -149,7 +147,7 @@ namespace UnityEngine
 
     public static class Cursor { public static bool visible { get; set; } }
 
-    public enum KeyCode { None, E, R, X, Escape }
+    public enum KeyCode { None, E, X }
 
     /// <summary>Keys and buttons that went down this frame; the driver fills and clears them.</summary>
     public static class Input
@@ -166,7 +164,6 @@ namespace UnityEngine
         public int samples { get; private init; }
         public int channels { get; private init; }
         public int frequency { get; private init; }
-        public float length => samples / (float)frequency;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             new() { name = name, samples = lengthSamples, channels = channels, frequency = frequency, _data = new float[lengthSamples * channels] };
@@ -213,5 +210,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }

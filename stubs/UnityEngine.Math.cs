@@ -73,7 +73,6 @@ public struct Quaternion
         var m = new SN.Matrix4x4(r.x, r.y, r.z, 0, u.x, u.y, u.z, 0, f.x, f.y, f.z, 0, 0, 0, 0, 1);
         return From(SN.Quaternion.Normalize(SN.Quaternion.CreateFromRotationMatrix(m)));
     }
-    public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
     public static Quaternion Inverse(Quaternion q) => From(SN.Quaternion.Inverse(q.N));
     public static Quaternion operator *(Quaternion a, Quaternion b) => From(a.N * b.N);
     public static Vector3 operator *(Quaternion q, Vector3 v) => Vector3.From(SN.Vector3.Transform(v.N, q.N));

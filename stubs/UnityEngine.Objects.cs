@@ -114,8 +114,6 @@ public sealed class Transform : Component
         return new Vector3(v.x / localScale.x, v.y / localScale.y, v.z / localScale.z);
     }
 
-    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
     /// <summary>A child by name, or by a path of names split by '/'.</summary>
     public Transform? Find(string path) => path.Split('/').Aggregate((Transform?)this,
         (t, n) => t?.Children.FirstOrDefault(c => c.gameObject.name == n));
@@ -135,4 +133,4 @@ public sealed class TextMesh : Component
     public Color color { get; set; } = Color.white;
 }
 
-public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight }
+public enum TextAnchor { MiddleLeft, MiddleCenter, MiddleRight }
