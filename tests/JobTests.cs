@@ -81,9 +81,13 @@ public class JobTests
         using var play = new Play("HoopHeat.Tickets = 5");
         var machine = play.StartRound();
         play.Basket();
-        play.For(60f);
+        // A shot released just before the buzzer drops through the rim under the end card.
+        play.For(58.2f);
+        Assert.StartsWith("shot", HoopGame.DevShot(0.5f));
+        play.For(2f);
         Assert.Equal("0", Play.Board(machine, "Time"));
-        Assert.Contains("FINAL SCORE | 2 | 1 of 1 shots    1 tickets | NEW HIGH SCORE!    Total tickets 6", play.Hud);
+        Assert.Equal("2", Play.Board(machine, "Score"));
+        Assert.Contains("FINAL SCORE | 2 | 1 of 2 shots    1 tickets | NEW HIGH SCORE!    Total tickets 6", play.Hud);
         var saved = File.ReadAllText(play.Prefs);
         Assert.Contains("HoopHeat.HighScore = 2", saved);
         Assert.Contains("HoopHeat.Tickets = 6", saved);

@@ -390,8 +390,9 @@ internal static class HoopGame
             // Scoring works in machine-local space, so the rim test holds however the machine is
             // placed or turned.
             var le = _m.InverseTransformPoint(pos);
-            // A basket: the ball in flight crossed the rim plane going down.
-            if (b.Flying && !b.Scored && b.LastY > Rim.y && le.y <= Rim.y && vel.y < 0f)
+            // A basket: the ball in flight crossed the rim plane going down while the round is in
+            // play, so a ball that drops under the end card leaves the paid-out score as it is.
+            if (_st == St.Playing && b.Flying && !b.Scored && b.LastY > Rim.y && le.y <= Rim.y && vel.y < 0f)
             {
                 var rel = new Vector2(le.x - Rim.x, le.z - Rim.z);
                 // Inside most of the ring counts.
