@@ -101,6 +101,7 @@ public static class Mathf
 {
     public const float PI = MathF.PI;
     public const float Deg2Rad = PI / 180f;
+    public const float Rad2Deg = 57.29578f;
     public static int Max(int a, int b) => Math.Max(a, b);
     public static float Max(float a, float b) => MathF.Max(a, b);
     public static float Clamp01(float v) => Math.Clamp(v, 0f, 1f);

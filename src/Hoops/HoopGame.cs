@@ -158,16 +158,15 @@ internal static class HoopGame
         // Rim hoop: 16 short segments in a ring around the hole (r 0.21 to the
         // inside of the iron) so the ball bounces off the rim, not through it.
         const int seg = 16;
-        // Each box sits on the ring at angle a and is yawed by -a in degrees (57.29578 per
-        // radian), which lays its long local z axis along the tangent. Sixteen lengths of 0.09
-        // make 1.44 against a circumference of about 1.32, so neighbouring segments overlap and
-        // leave no gap.
+        // Each box sits on the ring at angle a and is yawed by -a in degrees, which lays its long
+        // local z axis along the tangent. Sixteen lengths of 0.09 make 1.44 against a
+        // circumference of about 1.32, so neighbouring segments overlap and leave no gap.
         for (var i = 0; i < seg; i++)
         {
             var a = i / (float)seg * Mathf.PI * 2f;
             var h = Rim + new Vector3(Mathf.Cos(a) * RimR, 0, Mathf.Sin(a) * RimR);
             Box("Rim" + i, h, new Vector3(0.024f, 0.024f, BallR),
-                new Vector3(0, -a * 57.29578f, 0));
+                new Vector3(0, -a * Mathf.Rad2Deg, 0));
         }
 
         // Digits.Build is given the same machine object that Start and Score later pass to
