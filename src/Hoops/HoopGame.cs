@@ -643,7 +643,7 @@ internal static class HoopGame
             // f fades from 1 to 0 over 0.9 seconds, while the text shrinks from 90 to 70 scaled
             // pixels and rises.
             var f = 1f - age / 0.9f;
-            Shadow(new Rect(0, sh * 0.36f - age * GameSeconds * k, sw, 90 * k), _pop, Mathf.RoundToInt((70 + 20 * f) * k),
+            Shadow(new Rect(0, sh * 0.36f - age * 60 * k, sw, 90 * k), _pop, Mathf.RoundToInt((70 + 20 * f) * k),
                 new Color(1f, _lastPoints == 3 ? 0.55f : 0.85f, 0.2f, f));
         }
 
@@ -665,7 +665,7 @@ internal static class HoopGame
             var x = r.x + Meter * w;
             Ui.Fill(new Rect(x - 2.5f * k, r.y - 8 * k, 5 * k, h + 16 * k), Color.white);
             Ui.Text(new Rect(r.x - 90 * k, r.y - 6 * k, 80 * k, 28 * k), "SHORT", Mathf.RoundToInt(12 * k), new Color(1, 1, 1, 0.7f), TextAnchor.MiddleRight, true);
-            Ui.Text(new Rect(r.xMax + HeatSeconds * k, r.y - 6 * k, 80 * k, 28 * k), "LONG", Mathf.RoundToInt(12 * k), new Color(1, 1, 1, 0.7f), TextAnchor.MiddleLeft, true);
+            Ui.Text(new Rect(r.xMax + 10 * k, r.y - 6 * k, 80 * k, 28 * k), "LONG", Mathf.RoundToInt(12 * k), new Color(1, 1, 1, 0.7f), TextAnchor.MiddleLeft, true);
         }
 
         // End card.
