@@ -121,11 +121,11 @@ internal static class HoopGame
     {
         // Adds one named child box in go's local space, so the colliders move and rotate with the
         // machine.
-        void Box(string n, Vector3 g, Vector3 s, Vector3 euler)
+        void Box(string n, Vector3 p, Vector3 s, Vector3 euler)
         {
             var child = new GameObject("hp_" + n);
             child.transform.SetParent(go.transform, false);
-            child.transform.localPosition = g;
+            child.transform.localPosition = p;
             child.transform.localRotation = Quaternion.Euler(euler);
             var c = child.AddComponent<BoxCollider>();
             c.size = s;
